@@ -1,6 +1,7 @@
 // Start: plays the mod loader's and the game's part, one command a line on standard input, and
 // shows the LanteFen layout with one small panel.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using LanteFen;
@@ -45,7 +46,7 @@ namespace Example
                     return ShowGame;
                 case "click" when args.Length == 0:
                     // Le joueur coche ou décoche la case, comme le fait l'interface.
-                    var box = _menu?.gameObject.GetComponentsInChildren<Toggle>(true).FirstOrDefault(t => t.transform.parent.name == "EVRIVIK Pause en arriere-plan");
+                    var box = CheckBoxRow()?.GetComponentInChildren<Toggle>(true);
                     if (box != null) box.isOn = !box.isOn;
                     return ShowGame;
                 case "lang" when args.Length == 1:
@@ -88,17 +89,25 @@ namespace Example
                 Console.WriteLine("no settings menu open");
                 return;
             }
-            var panel = _menu.vsync.transform.parent.parent;
-            var rows = Enumerable.Range(0, panel.childCount).Select(panel.GetChild).OrderByDescending(r => ((RectTransform)r).anchoredPosition.y);
-            var row = rows.FirstOrDefault(r => r.name == "EVRIVIK Pause en arriere-plan");
+            var rows = Rows().OrderByDescending(r => r.anchoredPosition.y).ToList();
+            var row = CheckBoxRow();
             Console.WriteLine(row == null
                 ? "no check box"
                 : $"check box: \"{row.GetComponentInChildren<TMP_Text>(true).text}\" {(row.GetComponentInChildren<Toggle>(true).isOn ? "[x]" : "[ ]")}");
-            Console.WriteLine("rows: " + string.Join(" | ", rows.Select(r => $"{Label(r)} y={((RectTransform)r).anchoredPosition.y:0}")));
+            Console.WriteLine("rows: " + string.Join(" | ", rows.Select(r => $"{Label(r)} y={r.anchoredPosition.y:0}")));
             var down = _menu.vsync.navigation.selectOnDown;
             var next = down?.navigation.selectOnDown;
             Console.WriteLine($"navigation: vsync ↓ {Label(down)} ↓ {Label(next)} ↑ {Label(next?.navigation.selectOnUp)} ↑ {Label(next?.navigation.selectOnUp?.navigation.selectOnUp)}");
         }
+
+        // Les lignes du panneau du menu ouvert, et celle que le plug-in y a ajoutée.
+        private static IEnumerable<RectTransform> Rows()
+        {
+            var panel = _menu.vsync.transform.parent.parent;
+            return Enumerable.Range(0, panel.childCount).Select(i => (RectTransform)panel.GetChild(i));
+        }
+
+        private static Transform CheckBoxRow() => _menu == null ? null : Rows().FirstOrDefault(r => r.name == "EVRIVIK Pause en arriere-plan");
 
         private static string Label(Component c) => c == null ? "-" : (c is Selectable ? c.transform.parent : c.transform).GetComponentInChildren<TMP_Text>(true).text;
     }

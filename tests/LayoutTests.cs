@@ -87,6 +87,10 @@ public class LayoutTests
         Assert.Equal(100f, Slide(EventType.MouseDrag, 500f, 25f));
         Assert.Equal(100f, Slide(EventType.MouseUp, 500f, 100f));
         Assert.Equal(100f, Slide(EventType.MouseDrag, 50f, 100f));
+
+        GUI.enabled = false;
+        try { Assert.Equal(0f, Slide(EventType.MouseDown, 50f, 0f)); }
+        finally { GUI.enabled = true; }
     }
 
     [Fact]
@@ -106,6 +110,11 @@ public class LayoutTests
 
         Field("ab", EventType.MouseDown);
         Field("ab", EventType.MouseDown, 300f);
+        Assert.False(EvrivikLayout.IsTyping);
+
+        GUI.enabled = false;
+        try { Field("ab", EventType.MouseDown); }
+        finally { GUI.enabled = true; }
         Assert.False(EvrivikLayout.IsTyping);
     }
 

@@ -290,7 +290,7 @@ namespace LanteFen
             }
 
             var e = Event.current;
-            if (e.type == EventType.MouseDown && EvrivikGui.Contains(r, e.mousePosition))
+            if (GUI.enabled && e.type == EventType.MouseDown && EvrivikGui.Contains(r, e.mousePosition))
             {
                 _activeSlider = key;
                 EvrivikGui.Use(e);
@@ -321,7 +321,7 @@ namespace LanteFen
 
             if (e.type == EventType.MouseDown)
             {
-                if (EvrivikGui.Contains(r, e.mousePosition)) { _focusedField = key; focused = true; EvrivikGui.Use(e); }
+                if (GUI.enabled && EvrivikGui.Contains(r, e.mousePosition)) { _focusedField = key; focused = true; EvrivikGui.Use(e); }
                 else if (focused) { _focusedField = null; focused = false; }
             }
 

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 namespace VelteTix
 {
-    [BepInPlugin("evrivik.pausebackground", "EVRIVIK Pause en arrière-plan", "1.0.0")]
+    [BepInPlugin(Guid, Name, Version)]
     public class Plugin : BasePlugin
     {
         public const string Guid = "evrivik.pausebackground";

@@ -239,8 +239,7 @@ namespace LanteFen
             float total = width < 0 ? Width : width;
             // 4 px is left between buttons, e.g. 300 px across 3 labels gives (300 - 8) / 3 ≈ 97.3
             // each.
-            float x = total - 4f * (labels.Length - 1);
-            float each = x / labels.Length;
+            float each = (total - GAP * (labels.Length - 1)) / labels.Length;
 
             bool wasHorizontal = _f.Horizontal;
             // Outside a row a temporary row is opened so the buttons sit side by side, then closed

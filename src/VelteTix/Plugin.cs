@@ -60,19 +60,19 @@ namespace VelteTix
             _menu = menu.Pointer;
 
             // L'ancre peut être dans un contenant d'une seule ligne : on clone le contenant entier.
-            var container = anchor.transform;
+            var row = anchor.transform;
             // A small parent (at most 4 children) that holds text is taken as the row itself, so
             // the label is cloned with the check box.
-            if (container.parent != null &&
-                container.parent.childCount <= 4 &&
-                container.parent.GetComponentInChildren<TMP_Text>(true) != null)
-                container = container.parent;
+            if (row.parent != null &&
+                row.parent.childCount <= 4 &&
+                row.parent.GetComponentInChildren<TMP_Text>(true) != null)
+                row = row.parent;
 
-            var parent = container.parent;
-            LogHierarchy(container, parent);
-            var clone = UnityEngine.Object.Instantiate(container.gameObject, parent);
+            var parent = row.parent;
+            LogHierarchy(row, parent);
+            var clone = UnityEngine.Object.Instantiate(row.gameObject, parent);
             clone.name = "EVRIVIK Pause en arriere-plan";
-            clone.transform.SetSiblingIndex(container.GetSiblingIndex() + 1);
+            clone.transform.SetSiblingIndex(row.GetSiblingIndex() + 1);
 
             foreach (var localized in clone.GetComponentsInChildren<UnityEngine.Localization.Components.LocalizeStringEvent>(true))
                 UnityEngine.Object.Destroy(localized);
@@ -84,7 +84,7 @@ namespace VelteTix
 
             // Pas de mise en page automatique : on pousse la ligne à sa place, sous la ligne
             // d'origine, et les suivantes vers le bas.
-            if (parent.GetComponent<LayoutGroup>() == null) ShiftBelow(container, clone.transform, parent);
+            if (parent.GetComponent<LayoutGroup>() == null) ShiftBelow(row, clone.transform, parent);
             // Without relinking, gamepad or keyboard navigation would skip from vsync straight
             // past the new row.
             FixNavigation(menu);

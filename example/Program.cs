@@ -93,7 +93,7 @@ namespace Example
             var row = CheckBoxRow();
             Console.WriteLine(row == null
                 ? "no check box"
-                : $"check box: \"{row.GetComponentInChildren<TMP_Text>(true).text}\" {(row.GetComponentInChildren<Toggle>(true).isOn ? "[x]" : "[ ]")}");
+                : $"check box: \"{Label(row)}\" {(row.GetComponentInChildren<Toggle>(true).isOn ? "[x]" : "[ ]")}");
             Console.WriteLine("rows: " + string.Join(" | ", rows.Select(r => $"{Label(r)} y={r.anchoredPosition.y:0}")));
             var down = _menu.vsync.navigation.selectOnDown;
             var next = down?.navigation.selectOnDown;
